@@ -4,10 +4,7 @@ using System.Xml;
 
 using iTextSharp;
 using iTextSharp.text;
-using iTextSharp.text.io;
-using iTextSharp.text.log;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.parser;
 
 namespace Raldator
 {
@@ -132,9 +129,8 @@ namespace Raldator
                     }
                     else
                     {
-                        // If the scale text does not parse, TryParse leaves 0, and every page is
-                        // drawn at zero size.
-                        float.TryParse(_XE.GetAttribute(XML_SCALED), out fImportScaleX);
+                        // If the scale text does not parse, the scale stays at 1.
+                        if (!float.TryParse(_XE.GetAttribute(XML_SCALED), out fImportScaleX)) fImportScaleX = 1.0f;
                         fImportScaleY = fImportScaleX;
                     }
                 }
@@ -266,7 +262,7 @@ namespace Raldator
                         // This writes /Rotate into the reader's page dictionary and adds it to the
                         // page's existing rotation. The sum is not reduced mod 360, so an existing
                         // 270 plus 180 is written as 450.
-                        pd.Put(PdfName.ROTATE, new PdfNumber(page.Rotation + nRotation));
+                        pd.Put(PdfName.Rotate, new PdfNumber(pr.GetPageRotation(nPage) + nRotation));
 
                         pc.AddPage(page);
                     }

@@ -1,0 +1,7 @@
+namespace Raldator
+{
+    public enum FenveviaPaperOrientation
+    {
+        Portrait
+    }
+}

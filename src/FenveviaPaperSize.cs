@@ -1,0 +1,7 @@
+namespace Raldator
+{
+    public enum FenveviaPaperSize
+    {
+        Letter
+    }
+}

@@ -249,8 +249,9 @@ namespace Raldator
                     // 90 and 89 becomes 0. Negative input stays negative, so -90 gives -90.
                     nRotation = (nRotation / 90 * 90) % 360;      // Normalize value to one of { 0, 90, 180, 270 }
 
-                    // The reader is opened a second time here, replacing the one opened above.
-                    // Pages are imported from this second reader.
+                    // The reader is opened a second time here, replacing the one opened above, which
+                    // is closed first. Pages are imported from this second reader.
+                    pr.Close();
                     pr = Utils.CreatePdfReaderFromRandomAccessFileOrArray(m_Parent.PdfFileName, true);
                     
                     for (int nPage = 1; nPage <= pr.NumberOfPages; nPage++)

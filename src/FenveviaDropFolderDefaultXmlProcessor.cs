@@ -137,19 +137,18 @@ namespace Raldator
 
                 if (_XE.HasAttribute(XML_OFFSET))     //Offset of Paper String <x>,<y>mm
                 {
-                    float fOy = 0.0f;
                     float fOx = 0.0f;
+                    float fOy = 0.0f;
 
-                    // Despite the names, the text before the comma goes into fOy and becomes the X
-                    // offset, and the text after it becomes Y. The order "<x>,<y>" therefore
-                    // holds. A value that fails to parse leaves that axis at 0.
-                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Left(','), out fOy);
-                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Right(','), out fOx);
+                    // The text before the comma is the X offset and the text after it the Y
+                    // offset. A value that fails to parse leaves that axis at 0.
+                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Left(','), out fOx);
+                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Right(','), out fOy);
 
-                    fImportOffsetToX = FenveviaPaperInfo.Mm2Pt(fOy);
+                    fImportOffsetToX = FenveviaPaperInfo.Mm2Pt(fOx);
                     // Y is negated, so a positive second value moves the page down by that many
                     // millimetres converted to points.
-                    fImportOffsetToY = -FenveviaPaperInfo.Mm2Pt(fOx);
+                    fImportOffsetToY = -FenveviaPaperInfo.Mm2Pt(fOy);
                 }
 
                 Document document = null;
@@ -336,16 +335,16 @@ namespace Raldator
 
                 if (_XE.HasAttribute(XML_OFFSET))     //Offset Page <x>,<y>mm
                 {
-                    float fOy = 0.0f;
                     float fOx = 0.0f;
+                    float fOy = 0.0f;
 
-                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Left(','), out fOy);
-                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Right(','), out fOx);
+                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Left(','), out fOx);
+                    float.TryParse(_XE.GetAttribute(XML_OFFSET).Right(','), out fOy);
 
                     // The offsets are passed on in millimetres, unconverted and not negated,
                     // unlike in NewPaper.
-                    fImportOffsetToX = fOy;
-                    fImportOffsetToY = fOx;
+                    fImportOffsetToX = fOx;
+                    fImportOffsetToY = fOy;
                 }
 
                 String strViewFile = Utils.GetLocalTempFileName(".pdf");

@@ -214,7 +214,7 @@ namespace Raldator
                 if (pr != null) pr.Close();
             }
 
-            FenveviaTracer.Trace("() - returns {0}", (object)nReturn);
+            FenveviaTracer.Trace("() - returns {0}", nReturn);
 
             return nReturn;
         }
